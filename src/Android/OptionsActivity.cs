@@ -7,7 +7,6 @@ using Android.OS;
 using Android.Preferences;
 using Android.Runtime;
 using Android.Views;
-using Android.Widget;
 
 
 namespace DORRATRO.Android
@@ -35,8 +34,8 @@ namespace DORRATRO.Android
             // The black side uses key "ur_ai", the same key the in-game panels read and write.
             m_blackPreference = (ListPreference)PreferenceScreen.FindPreference("ur_ai");
 
-            string[] entries = Resources.GetStringArray(Resource.Array.ai_options);
-            string[] entryValues = Resources.GetStringArray(Resource.Array.ai_options_values);
+            string[] entries = Resources.GetStringArray(Resource.Array.ai_names);
+            string[] entryValues = Resources.GetStringArray(Resource.Array.ai_values);
 
             m_aiMap = new Dictionary<string, string>();
             for (int i = 0; i < entries.Length; ++i)

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using RunMobile.UI;
 using RunMobile.Utility;
-using DummyObject;
+using static DORRATRO.BusinessLogic.DummyObject;
 
 
 namespace DORRATRO.BusinessLogic.MiniGames

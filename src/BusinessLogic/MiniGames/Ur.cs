@@ -296,7 +296,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
 
 			// The first turn is scheduled with changeSide = true. A fresh game therefore starts
 			// with white, because m_whiteTurn starts false.
-			Controller.AddAction(new ComplexAction<bool>(NextTurn, true, 10));
+			((GameController)Controller).AddAction(new ComplexAction<bool>(NextTurn, true, 10));
 		}
 
 		private void Save()
@@ -340,13 +340,13 @@ namespace DORRATRO.BusinessLogic.MiniGames
 				Player.Data.Remove("ur_update");
 
 				Remove();
-				Controller.Windows.Add(new Ur(Controller, Player, new Vector2(0, 0)));
+				Controller.Windows.Add(new Ur((GameController)Controller, Player, new Vector2(0, 0)));
 				return true;
 			}
 			if (Player.Data.ContainsKey("ur_update")) {
 				Player.Data.Remove("ur_update");
 				Remove();
-				Controller.Windows.Add(new Ur(Controller, Player, new Vector2(0, 0)));
+				Controller.Windows.Add(new Ur((GameController)Controller, Player, new Vector2(0, 0)));
 				return true;
 			}
 
@@ -449,7 +449,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
 			m_whiteCountBack.Visible = false;
 			m_blackCount.Visible = false;
 			m_blackCountBack.Visible = false;
-			Controller.Windows.Add(new GameOver(Controller, Player, new Vector2(Controller.ScreenWidth/2, 0), win));
+			Controller.Windows.Add(new GameOver((GameController)Controller, Player, new Vector2(Controller.ScreenWidth/2, 0), win));
 		}
 
 		private int GetCell(float x, float y)
@@ -499,8 +499,8 @@ namespace DORRATRO.BusinessLogic.MiniGames
 			}
 			// The dice animate for 750 ms before the roll is fixed, and the roll sound starts 250
 			// ms in.
-			Controller.AddAction(new SimpleAction(Roll, 750));
-			Controller.AddAction(new SimpleAction(() => { GameSound.PlaySound("roll"); }, 250));
+			((GameController)Controller).AddAction(new SimpleAction(Roll, 750));
+			((GameController)Controller).AddAction(new SimpleAction(() => { GameSound.PlaySound("roll"); }, 250));
 		}
 
 		private void Roll()
@@ -546,13 +546,13 @@ namespace DORRATRO.BusinessLogic.MiniGames
 				GameSound.PlaySound("tock");
 				// With no legal move the turn passes to the other side after 2 s, and the roll
 				// stays tinted dark.
-				Controller.AddAction(new ComplexAction<bool>(NextTurn, true, 2000));
+				((GameController)Controller).AddAction(new ComplexAction<bool>(NextTurn, true, 2000));
 			}
 			else {
 				m_whiteCount.Sprite.ColorTint(unchecked((int)0xFFFFFFFF)); // White - no tint
 				m_blackCount.Sprite.ColorTint(unchecked((int)0xFFFFFFFF)); // White - no tint
 				if ((m_whiteTurn && m_whiteAiLevel >= 0 ) || (!m_whiteTurn && m_blackAiLevel >= 0)) {
-					Controller.AddAction(new ComplexAction<bool>(ComputerTurn, m_whiteTurn, 500));
+					((GameController)Controller).AddAction(new ComplexAction<bool>(ComputerTurn, m_whiteTurn, 500));
 				}
 				else {
 					Controlling = true;
@@ -766,7 +766,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
 			if (turn < path.Length && ValidTurn(path[turn], piece)) {
 				AddChild(piece);
 				AnimateTurn(piece, turn);
-				Controller.AddAction(new ComplexAction<int>(PlayMoveSound, m_diceValue, 200));
+				((GameController)Controller).AddAction(new ComplexAction<int>(PlayMoveSound, m_diceValue, 200));
 				return true;
 			}
 			return false;
@@ -796,7 +796,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
 			// The piece steps one path cell at a time. When it reaches the target turn,
 			// PerformTurn finalises capture, stacking and the next turn.
 			if (piece.Turn == turn) {
-				Controller.AddAction(new ComplexAction3<UrPieceObject, int, int>(PerformTurn, piece, path[turn], turn, 100));
+				((GameController)Controller).AddAction(new ComplexAction3<UrPieceObject, int, int>(PerformTurn, piece, path[turn], turn, 100));
 			}
 			else {
 				piece.Turn += 1;
