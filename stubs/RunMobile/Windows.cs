@@ -49,17 +49,10 @@ namespace RunMobile.UI
 
         private Vector2 m_moveFrom;
         private Vector2 m_moveTo;
-        private long m_moveStart;
-        private int m_moveTime;
-        private Action m_moveDone;
-        private bool m_moving;
-
+        private Animation m_move;
         private float m_scaleFrom;
         private float m_scaleTo;
-        private long m_scaleStart;
-        private int m_scaleTime;
-        private Action m_scaleDone;
-        private bool m_scaling;
+        private Animation m_scaling;
 
         public WindowObject(WindowObject parent, SpriteBase sprite) : this(parent, sprite, 1f)
         {
@@ -154,20 +147,14 @@ namespace RunMobile.UI
         {
             m_moveFrom = m_position;
             m_moveTo = position;
-            m_moveStart = GameTime.Now;
-            m_moveTime = time;
-            m_moveDone = done;
-            m_moving = true;
+            m_move = new Animation(time, done);
         }
 
         public void ScaleTo(float scale, int time, Action done)
         {
             m_scaleFrom = m_scale;
             m_scaleTo = scale;
-            m_scaleStart = GameTime.Now;
-            m_scaleTime = time;
-            m_scaleDone = done;
-            m_scaling = true;
+            m_scaling = new Animation(time, done);
         }
 
         /// <summary>
@@ -180,20 +167,16 @@ namespace RunMobile.UI
 
         public virtual bool Update()
         {
-            if (m_moving)
+            if (m_move != null)
             {
-                float done = Progress(m_moveStart, m_moveTime);
-                m_moving = done < 1;
-                Position = m_moveFrom + (m_moveTo - m_moveFrom) * done;
-                Finish(m_moving, ref m_moveDone);
+                Position = m_moveFrom + (m_moveTo - m_moveFrom) * m_move.Progress;
+                Animation.Finish(ref m_move);
             }
 
-            if (m_scaling)
+            if (m_scaling != null)
             {
-                float done = Progress(m_scaleStart, m_scaleTime);
-                m_scaling = done < 1;
-                Scale = m_scaleFrom + (m_scaleTo - m_scaleFrom) * done;
-                Finish(m_scaling, ref m_scaleDone);
+                Scale = m_scaleFrom + (m_scaleTo - m_scaleFrom) * m_scaling.Progress;
+                Animation.Finish(ref m_scaling);
             }
 
             m_sprite.Update();
@@ -240,24 +223,6 @@ namespace RunMobile.UI
             return false;
         }
 
-        private static float Progress(long start, int time)
-        {
-            return time <= 0 ? 1 : Math.Min(1, (GameTime.Now - start) / (float)time);
-        }
-
-        /// <summary>
-        /// Calls an animation's callback once it has run, clearing it first so the callback may start another.
-        /// </summary>
-        private static void Finish(bool running, ref Action done)
-        {
-            Action callback = done;
-            if (!running && callback != null)
-            {
-                done = null;
-                callback();
-            }
-        }
-
         private void Align()
         {
             if (m_parent == null)
@@ -274,6 +239,47 @@ namespace RunMobile.UI
             foreach (WindowObject child in m_children)
             {
                 child.Align();
+            }
+        }
+    }
+
+    /// <summary>
+    /// A change over game time, with the call to make when it is done.
+    /// </summary>
+    internal class Animation
+    {
+        private readonly long m_start;
+        private readonly int m_time;
+        private readonly Action m_done;
+
+        public Animation(int time, Action done)
+        {
+            m_start = GameTime.Now;
+            m_time = time;
+            m_done = done;
+        }
+
+        /// <summary>
+        /// The share of the time gone, from 0 to 1.
+        /// </summary>
+        public float Progress
+        {
+            get { return m_time <= 0 ? 1 : Math.Min(1, (GameTime.Now - m_start) / (float)m_time); }
+        }
+
+        /// <summary>
+        /// Ends an animation whose time is up and makes its call; the call may start another.
+        /// </summary>
+        public static void Finish(ref Animation animation)
+        {
+            Animation ended = animation;
+            if (ended.Progress >= 1)
+            {
+                animation = null;
+                if (ended.m_done != null)
+                {
+                    ended.m_done();
+                }
             }
         }
     }
