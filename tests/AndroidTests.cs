@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using Android.App;
 using Android.Content;
 using Android.Preferences;
@@ -57,19 +56,7 @@ namespace DORRATRO.Tests
 
         private static bool Frames(AndroidGameView view, Func<bool> done, int timeout)
         {
-            var clock = System.Diagnostics.Stopwatch.StartNew();
-            while (clock.ElapsedMilliseconds < timeout)
-            {
-                view.RenderFrame();
-                if (done())
-                {
-                    return true;
-                }
-
-                Thread.Sleep(5);
-            }
-
-            return false;
+            return Until(done, timeout, view.RenderFrame);
         }
 
         /// <summary>
@@ -77,8 +64,7 @@ namespace DORRATRO.Tests
         /// </summary>
         private static void AwaitTurn(AndroidGameView view)
         {
-            Assert.True(Frames(view, () => !Board(GameOf(view)).Controlling, 1000));
-            Assert.True(Frames(view, () => Board(GameOf(view)).Controlling, 2000));
+            Driver.AwaitTurn(GameOf(view), view.RenderFrame, 2000);
         }
 
         private static void Touch(AndroidGameView view, Vector2 point)

@@ -59,14 +59,24 @@ namespace DORRATRO.Tests
         /// </summary>
         public static bool Until(Func<bool> done, int timeout, params GameController[] games)
         {
-            Stopwatch clock = Stopwatch.StartNew();
-            while (clock.ElapsedMilliseconds < timeout)
+            return Until(done, timeout, () =>
             {
                 foreach (GameController game in games)
                 {
                     game.OnDraw(null);
                 }
+            });
+        }
 
+        /// <summary>
+        /// Renders frames with the given call until done holds, for at most timeout milliseconds.
+        /// </summary>
+        public static bool Until(Func<bool> done, int timeout, Action frame)
+        {
+            Stopwatch clock = Stopwatch.StartNew();
+            while (clock.ElapsedMilliseconds < timeout)
+            {
+                frame();
                 if (done())
                 {
                     return true;
@@ -107,9 +117,29 @@ namespace DORRATRO.Tests
         /// </summary>
         public static bool AwaitTurn(GameController game)
         {
-            Assert.True(Until(() => !Board(game).Controlling, 3000, game));
-            Assert.True(Until(() => Board(game).Controlling, 3000, game));
+            return AwaitTurn(game, () => game.OnDraw(null), 3000);
+        }
+
+        /// <summary>
+        /// The same with frames rendered by the given call, waiting at most rollTime for the roll.
+        /// </summary>
+        public static bool AwaitTurn(GameController game, Action frame, int rollTime)
+        {
+            Assert.True(Until(() => !Board(game).Controlling, 1000, frame));
+            Assert.True(Until(() => Board(game).Controlling, rollTime, frame));
             return Roll(Board(game), true) > 0;
+        }
+
+        /// <summary>
+        /// Starts a saved game where white pieces wait one to four steps before the target turn, so that
+        /// whatever white rolls one of them reaches it, and taps that piece.
+        /// </summary>
+        public static GameAndroid TapThePieceThatReaches(int target, params string[] others)
+        {
+            GameAndroid game = Game(Player(-1, -1, Saved(new[] { target - 4, target - 3, target - 2, target - 1 }, others)));
+            Assert.True(AwaitTurn(game));
+            Tap(game, Cell(Board(game), WhitePath[target - Roll(Board(game), true)]));
+            return game;
         }
 
         public static Vector2 Cell(Ur board, int cell)

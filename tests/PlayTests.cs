@@ -45,13 +45,7 @@ namespace DORRATRO.Tests
         [InlineData("flip past turn 13", "", 13, false, "15,3,13")]
         public void ALegalMoveLandsByTheRule(string rule, string other, int target, bool whiteAgain, string expected)
         {
-            // White pieces wait one to four steps before the target: whatever the roll, one of them reaches it.
-            int[] turns = { target - 4, target - 3, target - 2, target - 1 };
-            GameAndroid game = Game(Player(-1, -1, other.Length > 0 ? Saved(turns, other) : Saved(turns)));
-            Assert.True(AwaitTurn(game));
-            int roll = Roll(Board(game), true);
-
-            Tap(game, Cell(Board(game), WhitePath[target - roll]));
+            GameAndroid game = TapThePieceThatReaches(target, other.Split('|', StringSplitOptions.RemoveEmptyEntries));
             Assert.True(Until(() => Save(game).Contains(expected) && !Save(game).EndsWith("|5,1"), 3000, game), rule + ": " + Save(game));
             Assert.Equal(whiteAgain, AwaitTurn(game));
         }
@@ -63,12 +57,7 @@ namespace DORRATRO.Tests
         [InlineData("capture across legs", "12,1,18", 8)]
         public void AnIllegalMoveIsRefused(string rule, string blocker, int target)
         {
-            string saved = Saved(new[] { target - 4, target - 3, target - 2, target - 1 }, blocker);
-            GameAndroid game = Game(Player(-1, -1, saved));
-            Assert.True(AwaitTurn(game));
-            int roll = Roll(Board(game), true);
-
-            Tap(game, Cell(Board(game), WhitePath[target - roll]));
+            GameAndroid game = TapThePieceThatReaches(target, blocker);
             Wait(300, game);
             Assert.True(Board(game).Controlling, rule);
         }
