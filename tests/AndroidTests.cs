@@ -62,9 +62,9 @@ namespace DORRATRO.Tests
         /// <summary>
         /// Renders frames until a human side may move.
         /// </summary>
-        private static void AwaitTurn(AndroidGameView view)
+        private static bool AwaitTurn(AndroidGameView view)
         {
-            Driver.AwaitTurn(GameOf(view), view.RenderFrame, 2000);
+            return Driver.AwaitTurn(GameOf(view), view.RenderFrame, 2000);
         }
 
         private static void Touch(AndroidGameView view, Vector2 point)
@@ -105,6 +105,18 @@ namespace DORRATRO.Tests
             MainActivity.Instance.OnResume();
             Frames(view, () => false, 100);
             Assert.Same(board, Board(GameOf(view)));
+
+            // Left during the extra turn that a rose gives white, the game gives that turn back at the next start.
+            Prefer("-1", "-1", Saved(new[] { 3, 4, 5, 6 }));
+            view = Launch(1080, 1920, 440);
+            Assert.True(AwaitTurn(view));
+            board = Board(GameOf(view));
+            Touch(view, Cell(board, WhitePath[7 - Roll(board, true)]));
+            Assert.True(AwaitTurn(view));
+            MainActivity.Instance.OnPause();
+            MainActivity.Instance.OnStop();
+            view = Launch(1080, 1920, 440);
+            Assert.True(AwaitTurn(view));
 
             // A save that does not parse starts a fresh game, which saves nothing before its first turn.
             Prefer("-1", "-1", "garbage");

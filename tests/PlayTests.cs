@@ -112,24 +112,25 @@ namespace DORRATRO.Tests
         [Fact]
         public void TwoComputersPlayEachOtherAtEachLevel()
         {
-            // Black, to move, waits at home; then white can reach the rose of the shared lane with any roll.
-            string saved = Saved(new[] { 3, 4, 5, 6 }, "24,0,-1").Replace("|5,1", "|5,0");
-            var games = Enumerable.Range(0, 5).Select(level => Game(Player(level, level, saved))).ToArray();
+            // White, to move, can reach the rose of the shared lane with any roll; its move is saved as turn 6.
+            var games = Enumerable.Range(0, 5).Select(level => Game(Player(level, level, Saved(new[] { 3, 4, 5, 6 })))).ToArray();
             var firstMoves = new Dictionary<GameAndroid, string>();
             Assert.True(Until(() =>
             {
-                foreach (GameAndroid g in games.Where(g => !firstMoves.ContainsKey(g) && Save(g).EndsWith(",0") && !Save(g).EndsWith("|5,0")))
+                foreach (GameAndroid g in games.Where(g => !firstMoves.ContainsKey(g) && Save(g).Split('|').Last().StartsWith("6,")))
                 {
                     firstMoves[g] = Save(g);
                 }
 
                 return firstMoves.Count == games.Length;
             }, 8000, games));
-            Assert.All(firstMoves.Values, save => Assert.Single(save.Split('|'), record => record.EndsWith(",0,-1")));
 
             // Level 1 moves its leading piece; from level 2 on the computer takes the rose.
             Assert.DoesNotContain("10,2,6", firstMoves[games[1]]);
             Assert.All(games.Skip(2), g => Assert.Contains("11,2,7", firstMoves[g]));
+
+            // Then the computer brings black's piece out of its home at each level.
+            Assert.True(Until(() => games.All(g => !Save(g).Contains("30,0,-1")), 15000, games));
         }
     }
 }

@@ -238,8 +238,9 @@ namespace DORRATRO.BusinessLogic.MiniGames
 								turnType = int.Parse(data[1]);
 							}
 							// NextTurn(true) runs right after construction and flips the side. So
-							// the side stored here is the side that had just moved, and play
-							// resumes with the other one.
+							// the side stored here is the one not to move next: the side that had
+							// just moved, or after a rose the other side, and play resumes with
+							// the side that was to move next.
 							m_whiteTurn = turnType == 0;
 							m_turnNumber = turnNumber;
 						}
@@ -299,7 +300,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
 			((GameController)Controller).AddAction(new ComplexAction<bool>(NextTurn, true, 10));
 		}
 
-		private void Save()
+		private void Save(bool changeSide)
 		{
 			// Nothing is persisted before the first turn. An empty "ur_game" makes the constructor
 			// start a fresh layout.
@@ -309,7 +310,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
 			}
 			// Each piece is written as "cell,type,turn", separated by '|', followed by
 			// "turnNumber,side". The cell is the m_cells index, so home and board slots both
-			// round-trip.
+			// round-trip. The side is the one not to move next: it changes unless a rose keeps it.
 			StringBuilder builder = new StringBuilder(168);
 			for (int i = 0; i < m_cells.Length; i++) {
 				for (int j = 0; j < m_cells[i].Count; j++) {
@@ -324,7 +325,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
 			builder.Append('|');
 			builder.Append(m_turnNumber);
 			builder.Append(',');
-			builder.Append(m_whiteTurn ? 0 : 1);
+			builder.Append(m_whiteTurn == changeSide ? 0 : 1);
 			Player.Data["ur_game"] = builder.ToString();
 		}
 
@@ -480,7 +481,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
 		private void NextTurn(bool changeSide)
 		{
 			Controlling = false;
-			Save();
+			Save(changeSide);
 			m_turnNumber++;
 			if (changeSide) {
 				m_whiteTurn = !m_whiteTurn;
