@@ -158,7 +158,11 @@ namespace DORRATRO.Tests
             main.OnResume();
             Assert.True(Frames(view, () => Board(game) != board, 500));
             Assert.Equal(3, game.Player.Data["ur_ai_white"]);
-            Assert.True(Frames(view, () => game.Player.Data.ContainsKey("ur_game"), 500));
+
+            // Left before the restarted board's first turn, the game saves no board.
+            main.OnPause();
+            Assert.Equal(string.Empty, Preferences.GetString("ur_game", null));
+            main.OnResume();
 
             // A changed width rebuilds the board wider.
             board = Board(game);
@@ -172,6 +176,11 @@ namespace DORRATRO.Tests
         [Fact]
         public void TouchesAndKeysReachTheGameThroughTheView()
         {
+            // A touch or a key before the view has loaded finds no game yet.
+            s_device.StartActivity(new Intent(s_device, typeof(MainActivity)));
+            Touch((AndroidGameView)MainActivity.Instance.ContentView, new Vector2(10, 10));
+            Assert.False(MainActivity.Instance.ContentView.OnKeyDown(Keycode.Back, new KeyEvent()));
+
             Prefer("-1", "-1", string.Empty);
             AndroidGameView view = Launch(1080, 1920, 440);
             GameAndroid game = GameOf(view);

@@ -12,7 +12,7 @@ using static DORRATRO.Tests.Driver;
 namespace DORRATRO.Tests
 {
     /// <summary>
-    /// Jobs 2 and 3: the dice, moves and their rules, and the computer player.
+    /// Jobs 2 and 3: the dice, moves and their rules, and the computer player; the player's items.
     /// </summary>
     public class PlayTests
     {
@@ -131,6 +131,14 @@ namespace DORRATRO.Tests
 
             // Then the computer brings black's piece out of its home at each level.
             Assert.True(Until(() => games.All(g => !Save(g).Contains("30,0,-1")), 15000, games));
+        }
+
+        [Fact]
+        public void ThePlayerAddsAndRemovesItemsWithNoOneListening()
+        {
+            var player = new PlayerBase();
+            player.AddItem("rose", 0, 0);
+            player.RemoveItem("rose");
         }
     }
 }

@@ -249,7 +249,7 @@ namespace DORRATRO.Android
             bool start = e.Action == MotionEventActions.Down;
             bool end = e.Action == MotionEventActions.Cancel || e.Action == MotionEventActions.Up;
 
-            m_game.OnTouch(px, py, start, end, 0);
+            if (m_game != null) m_game.OnTouch(px, py, start, end, 0);
             return true;
         }
 
@@ -263,7 +263,7 @@ namespace DORRATRO.Android
             if (keyCode == Keycode.Menu) code = 1;
             if (keyCode == Keycode.Back) code = 2;
 
-            if (m_game.OnKey(code, false))
+            if (m_game != null && m_game.OnKey(code, false))
             {
                 return true;
             }

@@ -55,7 +55,7 @@ namespace DORRATRO.BusinessLogic
 		public void AddItem(string item, float x, float y)
 		{
 			m_items.Add(item);
-			ItemAdded(item, x, y);
+			ItemAdded?.Invoke(item, x, y);
 		}
 
 		public void RemoveItem(string item)
@@ -64,7 +64,7 @@ namespace DORRATRO.BusinessLogic
 			// was actually removed.
 			if (m_items.Remove(item))
 			{
-				ItemRemoved(item);
+				ItemRemoved?.Invoke(item);
 			}
 		}
 	}

@@ -116,7 +116,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
             }
             // Resets the frame to the stored value so the Remove below saves nothing and requests
             // no restart.
-            m_aiButton.Sprite.Frame = aiIndex;
+            m_aiButton.Sprite.Frame = aiIndex != -1 ? aiIndex : 5;
 
             Remove();
         }

@@ -335,7 +335,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
 			// update rebuilds it while keeping the save, for example after a layout or AI level
 			// change.
 			if (Player.Data.ContainsKey("ur_restart")) {
-				Player.Data.Remove("ur_game");
+				Player.Data["ur_game"] = string.Empty;
 				Player.Data.Remove("ur_restart");
 				Player.Data.Remove("ur_win");
 				Player.Data.Remove("ur_update");
@@ -566,7 +566,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
 			List<UrPieceObject> validActions = new List<UrPieceObject>();
 			int[] path = white ? s_whitePath : s_blackPath;
 
-			for (int i = 0; i < m_cells.Length; i++) {
+			for (int i = 0; i < SpecialBlackCells; i++) {
 				foreach(UrPieceObject o in m_cells[i]) {
 					if (o != null && o.White == white && CanTurnPiece(o)) {
 						validActions.Add(o);
@@ -734,7 +734,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
 			else {
 				System.Console.WriteLine("AI: failsafe move");
 				// Walks path indices from the end, using i as the path index into the path array.
-				for (int i = m_cells.Length - 1; i >= 0; i--) {
+				for (int i = path.Length - 1; i >= 0; i--) {
 					foreach (UrPieceObject o in m_cells[path[i]]) {
 						if (o != null && o.White == white) {
 							if (TurnPiece(o)) {
