@@ -14,7 +14,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
     {
         private ButtonObject m_restartButton;
         private ButtonObject m_rulesButton;
-        private ButtonObject m_exitButton;
+        private ButtonObject m_settingsButton;
         private ButtonObject m_aiButton;
 
         public Options(GameController controller, PlayerBase player, Vector2 startPosition)
@@ -30,10 +30,10 @@ namespace DORRATRO.BusinessLogic.MiniGames
             m_rulesButton.OnPress += HandleRules;
             AddChild(m_rulesButton);
 
-            m_exitButton = new ButtonObject(this, controller.CreateSprite("button_roze", new Vector2(176, 724)));
-            m_exitButton.Sprite.PivotShift = new Vector2(0.5f, 0.5f);
-            m_exitButton.OnPress += HandleExit;
-            AddChild(m_exitButton);
+            m_settingsButton = new ButtonObject(this, controller.CreateSprite("button_roze", new Vector2(176, 724)));
+            m_settingsButton.Sprite.PivotShift = new Vector2(0.5f, 0.5f);
+            m_settingsButton.OnPress += HandleSettings;
+            AddChild(m_settingsButton);
 
             m_aiButton = new ButtonObject(this, controller.CreateSprite("button_eyes", new Vector2(176, 136)));
             m_aiButton.OnPress += HandleAI;
@@ -76,7 +76,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
             base.Remove();
         }
 
-        void HandleExit(ButtonObject obj)
+        void HandleSettings(ButtonObject obj)
         {
             GameSound.PlaySound("tock");
             

@@ -39,7 +39,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
 		private static int SpecialBlackCells;
 		private static int SpecialWhiteCells;
 		private static int SpecialRemove;
-		private static int SpeciallG2Cell;
+		private static int SpecialG2Cell;
 		private static int FlipTurn;
 		private static int DropReturnSpeed;
 		private static int ComputerTurnSpeed;
@@ -96,7 +96,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
 			SpecialBlackCells = 24;
 			SpecialWhiteCells = 31;
 			SpecialRemove = 38;
-			SpeciallG2Cell = 14;
+			SpecialG2Cell = 14;
 			FlipTurn = 13;
 			DropReturnSpeed = 3;
 			ComputerTurnSpeed = 1;
@@ -210,7 +210,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
 			m_blackCount.Scale = 0.75f;
 			AddChild(m_blackCount);
 
-			bool newGame = false;
+			bool restored = false;
 			if (Player.Data.ContainsKey("ur_game") && !string.IsNullOrEmpty((string)Player.Data["ur_game"])) {
 				try {
 					// Capacity of 14 is 7 pieces per side. A saved string with more than 14 piece
@@ -246,8 +246,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
 						}
 					}
 					// A load with fewer than two pieces is treated as corrupt and replaced by a
-					// fresh layout. Despite its name, newGame is true when a saved game was
-					// restored.
+					// fresh layout.
 					if (pieces > 1) {
 						for (int i = 0; i < pieces; i++) {
 							UrPieceObject piece = new UrPieceObject(
@@ -263,7 +262,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
 							m_cells[piece.Cell].Add(piece);
 							AddChild(piece);
 						}
-						newGame = true;
+						restored = true;
 					}
 				}
 				catch (Exception ex) {
@@ -271,7 +270,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
 				}
 			}
 
-			if (!newGame) {
+			if (!restored) {
 				for (int cell = 0; cell < 7; cell++) {
 					UrPieceObject piece;
 
@@ -649,11 +648,11 @@ namespace DORRATRO.BusinessLogic.MiniGames
 						if (o.Turn == -1) {
 							homePiece = o;
 						}
-						if (cell == SpeciallG2Cell || o.Turn + m_diceValue == FlipTurn - 2 || o.Turn + m_diceValue == FlipTurn - 1
+						if (cell == SpecialG2Cell || o.Turn + m_diceValue == FlipTurn - 2 || o.Turn + m_diceValue == FlipTurn - 1
 							|| o.Flip && s_gameField[cell] == CellExit || s_gameField[cell] == CellOasis || o.Turn + m_diceValue == FlipTurn + 1 || o.Turn + m_diceValue == FlipTurn + 2) {
 							safePieces.Add(o);
 						}
-						if (cell == SpeciallG2Cell && m_cells[cell].Count == 0 || o.Turn + m_diceValue == FlipTurn - 1 || o.Turn + m_diceValue == FlipTurn - 2) {
+						if (cell == SpecialG2Cell && m_cells[cell].Count == 0 || o.Turn + m_diceValue == FlipTurn - 1 || o.Turn + m_diceValue == FlipTurn - 2) {
 							controlPieces.Add(o);
 						}
 					}
@@ -692,7 +691,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
 					}
 					else {
 						if (level >= 4) {
-							List<KeyValuePair<float, UrPieceObject>> prefferedPieces = new List<KeyValuePair<float, UrPieceObject>>();
+							List<KeyValuePair<float, UrPieceObject>> preferredPieces = new List<KeyValuePair<float, UrPieceObject>>();
 							int pos = validActions.Count;
 							foreach(UrPieceObject o in validActions) {
 								// The base weight of 10 plus a small bonus for earlier list
@@ -708,7 +707,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
 								else if (o.Turn + m_diceValue == FlipTurn) {
 									weight = 4;
 								}
-								else if (o.Cell == SpeciallG2Cell && m_cells[SpeciallG2Cell].Count == 1 && o.Turn != FlipTurn - 1 && o.Turn != FlipTurn - 2) {
+								else if (o.Cell == SpecialG2Cell && m_cells[SpecialG2Cell].Count == 1 && o.Turn != FlipTurn - 1 && o.Turn != FlipTurn - 2) {
 									weight = 3;
 								}
 								else if (o.Flip && s_gameField[path[o.Turn + m_diceValue]] == CellFive) {
@@ -717,10 +716,10 @@ namespace DORRATRO.BusinessLogic.MiniGames
 								else if (m_cells[o.Cell].Count > 1 && m_cells[o.Cell][m_cells[o.Cell].Count - 2].White != o.White) {
 									weight = 1;
 								}
-								prefferedPieces.Add(new KeyValuePair<float, UrPieceObject>(weight, o));
+								preferredPieces.Add(new KeyValuePair<float, UrPieceObject>(weight, o));
 							}
-							prefferedPieces.Sort((x, y) => x.Key < y.Key ? 1 : -1);
-							foreach (KeyValuePair<float, UrPieceObject> o in prefferedPieces) {
+							preferredPieces.Sort((x, y) => x.Key < y.Key ? 1 : -1);
+							foreach (KeyValuePair<float, UrPieceObject> o in preferredPieces) {
 								TurnPiece(o.Value);
 								System.Console.WriteLine("AI: Preffered move, weight " + o.Key);
 								return;
