@@ -72,7 +72,7 @@ namespace DORRATRO.Android
 			{
 				// Falls from 1 at splash start to 0 at its end; the span is positive whenever this
 				// branch runs.
-				float timeAtPoint = (float)(m_splashEnd - GameTime.Now) / (float)(m_splashEnd - m_splashStart);
+				float timeAtPoint = (float)(m_splashEnd - GameTime.Now) / (m_splashEnd - m_splashStart);
 				// Tent curve that peaks at the colour's own alpha halfway through. With alpha byte
 				// 128, t = 0.25 gives 64.
 				int alpha = (int)((((m_splashColor & 0xff000000) >> 24) * (1.0f - Math.Abs((timeAtPoint * 2.0f) - 1.0f))));

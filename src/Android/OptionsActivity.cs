@@ -26,9 +26,7 @@ namespace DORRATRO.Android
         {
             base.OnCreate(savedInstanceState);
 
-            int res = Resources.GetIdentifier("preferences", "xml", PackageName);
-            
-            AddPreferencesFromResource(res);
+            AddPreferencesFromResource(Resources.GetIdentifier("preferences", "xml", PackageName));
 
             m_whitePreference = (ListPreference)PreferenceScreen.FindPreference("ur_ai_white");
             // The black side uses key "ur_ai", the same key the in-game panels read and write.

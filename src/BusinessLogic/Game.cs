@@ -458,7 +458,7 @@ namespace DORRATRO.BusinessLogic
         }
 
         /// <summary>
-        /// Adds delayed actoin
+        /// Adds delayed action
         /// </summary>
         /// <param name="action">Action</param>
         public void AddAction(ActionBase action)
@@ -549,8 +549,7 @@ namespace DORRATRO.BusinessLogic
                     return true;
                 }
 
-                bool hit = Windows[i].Sprite.HitTest(x, y);
-                if (hit)
+                if (Windows[i].Sprite.HitTest(x, y))
                 {                    
                     break;
                 }

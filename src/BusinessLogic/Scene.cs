@@ -49,8 +49,7 @@ namespace DORRATRO.BusinessLogic
 			controller.RegisterSpriteAnimation("button_eyes", 0, "ur_main", "ur_eyes", 6, 0f, 0.5f, 0.5f);
 
 			// CreateSprite returns null when no registered atlas or template defines "background".
-			Scene scene = new Scene(controller, player, controller.CreateSprite("background", new Vector2(0, 0)), false, true);
-			return scene;
+			return new Scene(controller, player, controller.CreateSprite("background", new Vector2(0, 0)), false, true);
 		}
 
 		#region implemented abstract members of BaseObject

@@ -56,7 +56,6 @@ namespace DORRATRO.BusinessLogic.MiniGames
             : base(controller, sprite, true, false)
         {
             m_player = player;
-            float scale = Controller.ScreenScale;
 
             // Starts almost invisible; the largest scale is reached by ScaleTo below, or set
             // directly when not animating.
@@ -73,7 +72,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
             }
 
             m_lastUpdate = GameTime.Now;
-            m_maxScale = scale;
+            m_maxScale = Controller.ScreenScale;
 
             // Caps the scale so the window fits between the top and bottom padding. For example,
             // with a screen height of 800, padding of 50 and 50, and a sprite height of 800, the
@@ -110,8 +109,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
         /// </summary>
         public virtual void Realign()
         {
-            var realSize = Sprite.Size;
-            if (realSize.Y * Scale <= Controller.ScreenHeight - Controller.TopPadding - Controller.BottomPadding)
+            if (Sprite.Size.Y * Scale <= Controller.ScreenHeight - Controller.TopPadding - Controller.BottomPadding)
             {
                 this.Move(new Vector2((Controller.ScreenWidth - Sprite.Size.X * m_maxScale) / 2,
                                       (Controller.ScreenHeight - Controller.BottomPadding - Controller.TopPadding - Sprite.Size.Y * m_maxScale) / 2 + Controller.TopPadding),

@@ -355,8 +355,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
 
 		public override bool Touch(float x, float y, bool press, bool unpress, int pointer)
 		{
-			bool result = base.Touch(x, y, press, unpress, pointer);
-			if (result) {
+			if (base.Touch(x, y, press, unpress, pointer)) {
 				return true;
 			}
 			if (Player.Data.ContainsKey("ur_win")) {
@@ -926,8 +925,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
 					return false;
 				if (!piece.White && s_blackPath[piece.Turn + m_diceValue] != cell)
 					return false;
-				bool valid = true;
-				return valid;
+				return true;
 			}
 		}
 
@@ -1016,7 +1014,7 @@ namespace DORRATRO.BusinessLogic.MiniGames
 				}
 				else {
 					// Duration is distance divided by speed, so a higher speed value moves faster.
-					Move(position, (int)(position.Distance(Position) / (speed)), callback);
+					Move(position, (int)(position.Distance(Position) / speed), callback);
 				}
 			}
 		}
