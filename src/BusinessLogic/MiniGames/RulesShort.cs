@@ -70,13 +70,13 @@ namespace DORRATRO.BusinessLogic.MiniGames
             Controlling = false;
             ((GameController)Controller).AddAction(new SimpleAction(base.Remove, AppearDuration));
 
-            Sprite.Fade(225);
+            Sprite.Fade(AppearDuration * 3 / 4);
             foreach (WindowObject child in Children)
             {
                 // Hidden children are skipped and left unfaded.
                 if (child != null && child.Visible)
                 {
-                    child.Sprite.Fade(225);
+                    child.Sprite.Fade(AppearDuration * 3 / 4);
                 }
             }
             Blackout(0, 150);
